@@ -1,0 +1,8 @@
+using Mirror;
+using UnityEngine;
+using UnityEngine.InputSystem;
+
+public class GameNetworkPlayer : NetworkBehaviour
+{
+
+}
