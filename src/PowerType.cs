@@ -1,0 +1,5 @@
+public enum PowerType
+{
+    Bird,
+    Ghost
+}
