@@ -87,6 +87,7 @@ public class MyPlayerUI : NetworkBehaviour
             // here.
             power.GetAssociatedSlot().SetFillAmount(0);
             power.GetAssociatedSlot().SetLabel("");
+            power.GetAssociatedSlot().ClearOwner();
             power.SetAssociatedSlot(null);
         }
         else
