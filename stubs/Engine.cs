@@ -52,7 +52,7 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal bool inScene;
         internal bool prefab;
-        bool active = true;
+        internal bool active = true;
 
         public string tag = "Untagged";
         public int layer;
@@ -422,8 +422,7 @@ namespace UnityEngine
 
         static GameObject Copy(GameObject original, Transform parent, Dictionary<Object, Object> copies)
         {
-            GameObject copy = new GameObject(original.name) { tag = original.tag, layer = original.layer };
-            copy.SetActive(original.activeSelf);
+            GameObject copy = new GameObject(original.name) { tag = original.tag, layer = original.layer, active = original.activeSelf };
             copy.transform.SetParent(parent);
             copy.transform.localPosition = original.transform.localPosition;
             copy.transform.localRotation = original.transform.localRotation;

@@ -373,14 +373,9 @@ namespace Mirror
             OnClientDisconnect(NetworkClient.connection);
         }
 
-        public void StopClient()
-        {
-            NetworkClient.Reset();
-        }
-
         public void StopHost()
         {
-            StopClient();
+            NetworkClient.Reset();
             foreach (NetworkIdentity identity in NetworkServer.spawned.ToArray())
             {
                 NetworkServer.Destroy(identity.gameObject);
@@ -404,9 +399,10 @@ namespace Mirror
             OnServerAddPlayer(conn);
         }
 
+        // The client stops.
         public virtual void OnClientDisconnect(NetworkConnection conn)
         {
-            StopClient();
+            NetworkClient.Reset();
         }
 
         public virtual void OnServerAddPlayer(NetworkConnection conn)
