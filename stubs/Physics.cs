@@ -10,22 +10,6 @@ namespace UnityEngine
         public bool isTrigger;
 
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
-
-        public Rigidbody attachedRigidbody
-        {
-            get
-            {
-                for (Transform t = transform; t != null; t = t.parent)
-                {
-                    Rigidbody body = t.GetComponent<Rigidbody>();
-                    if (body != null)
-                    {
-                        return body;
-                    }
-                }
-                return null;
-            }
-        }
     }
 
     public class BoxCollider : Collider
@@ -141,7 +125,7 @@ namespace UnityEngine
             {
                 for (int j = i + 1; j < all.Length; j++)
                 {
-                    if ((all[i].attachedRigidbody != null || all[j].attachedRigidbody != null) && all[i].bounds.Intersects(all[j].bounds))
+                    if ((all[i].GetComponent<Rigidbody>() != null || all[j].GetComponent<Rigidbody>() != null) && all[i].bounds.Intersects(all[j].bounds))
                     {
                         now.Add((all[i], all[j]));
                     }
