@@ -44,6 +44,7 @@ public class PlayerTests : Play
         Assert.False(Host.discoveryText.activeSelf);
 
         wall.transform.position = new Vector3(50f, 0f, 0f);
+        // What the server does when the opponent's own client uses a ghost power.
         Opponent.skinnedMeshRendererState[0] = false;
         Do("click 0", "wait 1");
 
@@ -106,7 +107,7 @@ public class PlayerTests : Play
         Assert.Equal("1", scene.scoreUI.p1_score.text);
         Assert.Equal(1, Printed("(sound) score"));
         // The opponent's own client sends its score from its Update.
-        Opponent.scoreToPass = 3;
+        Opponent.SetScore(3);
         Opponent.CmdSetScore2();
         Assert.Equal("3", scene.scoreUI.p2_score.text);
     }
@@ -184,6 +185,7 @@ public class PlayerTests : Play
     public void OpponentsLightFollowsItsSyncedState()
     {
         HostAndJoin();
+        // The opponent's own client holds LeftShift and sends its flashlight state.
         Opponent.SetFlashightState(true);
 
         Do("wait 1");
