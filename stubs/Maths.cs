@@ -25,17 +25,8 @@ namespace UnityEngine
         }
     }
 
-    public struct Vector2
+    public record struct Vector2(float x, float y)
     {
-        public float x;
-        public float y;
-
-        public Vector2(float x, float y)
-        {
-            this.x = x;
-            this.y = y;
-        }
-
         public float sqrMagnitude => x * x + y * y;
 
         public float magnitude => MathF.Sqrt(sqrMagnitude);
@@ -167,17 +158,8 @@ namespace UnityEngine
         }
     }
 
-    public struct Bounds
+    public record struct Bounds(Vector3 center, Vector3 size)
     {
-        public Vector3 center;
-        public Vector3 size;
-
-        public Bounds(Vector3 center, Vector3 size)
-        {
-            this.center = center;
-            this.size = size;
-        }
-
         public Vector3 min => center - size / 2f;
 
         public Vector3 max => center + size / 2f;
