@@ -167,14 +167,7 @@ namespace Mirror
                 behaviour.SeeSyncVars();
             }
             identity.observers.Clear();
-            if (aoi != null)
-            {
-                aoi.OnRebuildObservers(identity, identity.observers, true);
-            }
-            else
-            {
-                identity.observers.UnionWith(connections.Values.Where(c => c.identity != null));
-            }
+            aoi.OnRebuildObservers(identity, identity.observers, true);
         }
 
         public static void Destroy(GameObject obj)
@@ -192,7 +185,7 @@ namespace Mirror
                 NetworkClient.localPlayer = identity;
             }
             Spawn(player, conn);
-            foreach (NetworkIdentity other in spawned.Where(other => aoi == null || aoi.OnCheckObserver(other, conn)))
+            foreach (NetworkIdentity other in spawned.Where(other => aoi.OnCheckObserver(other, conn)))
             {
                 other.observers.Add(conn);
             }
