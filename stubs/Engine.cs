@@ -279,7 +279,7 @@ namespace UnityEngine
             frame++;
             Time.Advance();
             Physics.Contacts();
-            foreach (MonoBehaviour b in Live().Where(b => !b.started))
+            foreach (MonoBehaviour b in Live().Where(b => !b.started && Running(b)))
             {
                 b.started = true;
                 if (Send(b, "Start") is IEnumerator routine)
@@ -318,18 +318,21 @@ namespace UnityEngine
 
         static void Each(string message)
         {
-            foreach (MonoBehaviour b in Live().Where(b => b.started))
+            foreach (MonoBehaviour b in Live().Where(b => b.started && Running(b)))
             {
-                if (b.enabled && !b.Dead && b.gameObject.activeInHierarchy)
-                {
-                    Send(b, message);
-                }
+                Send(b, message);
             }
         }
 
+        // The scene's behaviours as the frame's step begins; each is checked again as its turn comes.
         static MonoBehaviour[] Live()
         {
-            return scene.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).Where(b => b.enabled).ToArray();
+            return scene.SelectMany(g => g.components.OfType<MonoBehaviour>()).ToArray();
+        }
+
+        static bool Running(MonoBehaviour b)
+        {
+            return b.enabled && !b.Dead && b.gameObject.activeInHierarchy;
         }
 
         internal static IEnumerable<T> Objects<T>()

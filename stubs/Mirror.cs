@@ -272,21 +272,19 @@ namespace Mirror
 
         public NetworkConnection connectionToServer => netIdentity.connectionToServer;
 
-        IEnumerable<FieldInfo> HookedSyncVars => GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-            .Where(f => f.GetCustomAttribute<SyncVarAttribute>()?.hook != null);
-
         internal void SeeSyncVars()
         {
-            foreach (FieldInfo f in HookedSyncVars)
+            foreach (FieldInfo f in GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                .Where(f => f.GetCustomAttribute<SyncVarAttribute>()?.hook != null))
             {
                 syncVarsSeen[f] = f.GetValue(this);
             }
         }
 
-        // A changed [SyncVar] field calls its hook with the old and the new value.
+        // A changed [SyncVar] field seen at spawn calls its hook with the old and the new value.
         internal void CallSyncVarHooks()
         {
-            foreach (FieldInfo f in HookedSyncVars)
+            foreach (FieldInfo f in syncVarsSeen.Keys.ToArray())
             {
                 object value = f.GetValue(this);
                 if (!Equals(value, syncVarsSeen[f]))
