@@ -74,6 +74,7 @@ public class BirdPower : Power
         Debug.Log(PowerType.ToString() + " consumed");
         // Clearing the slot and the list entry before destroying keeps the UI and player from
         // pointing at a destroyed power.
+        GetAssociatedSlot().ClearOwner();
         SetAssociatedSlot(null);
         playerController.isUsingPower = false;
         playerController.RemoveFromList(this);

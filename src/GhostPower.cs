@@ -50,6 +50,7 @@ public class GhostPower : Power
         CmdEnableSkinnedMesh(playerController);
 
         Debug.Log(PowerType.ToString() + "consumed");
+        GetAssociatedSlot().ClearOwner();
         SetAssociatedSlot(null);
         playerController.isUsingPower = false;
         playerController.RemoveFromList(this);

@@ -61,16 +61,18 @@ public abstract class Play
     protected static SyncList<GameObject> Powers => PowerSpawner.Instance.powersInventory;
 
     /// <summary>
-    /// Waits for a power of type T to appear, moves the other powers out of reach, and grabs it
+    /// Waits for a power of type T within reach, moves the other powers out of reach, and grabs it
     /// with I into the first free slot.
     /// </summary>
     protected T Grab<T>() where T : Power
     {
-        WaitFor(() => Powers.Any(p => p.GetComponent<T>() != null && !p.GetComponent<T>().isGrabbed));
-        T power = Powers.Select(p => p.GetComponent<T>()).First(p => p != null && !p.isGrabbed);
+        Vector3 outOfReach = new Vector3(500f, 0f, 500f);
+        Func<T, bool> free = p => p != null && !p.isGrabbed && p.transform.position != outOfReach;
+        WaitFor(() => Powers.Any(p => free(p.GetComponent<T>())));
+        T power = Powers.Select(p => p.GetComponent<T>()).First(free);
         foreach (GameObject other in Powers.Where(p => p != power.gameObject && !p.GetComponent<Power>().isGrabbed))
         {
-            other.transform.position = new Vector3(500f, 0f, 500f);
+            other.transform.position = outOfReach;
         }
         Do("hold I", "wait 2", "release I");
         Assert.True(power.isGrabbed);

@@ -197,6 +197,28 @@ public class PowerTests : Play
     }
 
     [Fact]
+    public void AConsumedPowerLeavesItsSlotAndAnotherCanBeUsed()
+    {
+        HostAndJoin();
+        GhostPower ghost = Grab<GhostPower>();
+        Grab<BirdPower>();
+        Do("press U", "wait 302");
+        Assert.False(SlotOf(0).HasOwner);
+        Printed("");
+
+        // The consumed ghost lives on until its consumed sound ends: U on its emptied slot uses nothing.
+        Do("press U", "wait 1");
+        Assert.True(ghost != null);
+        Assert.Equal(0, Printed("(sound) use power"));
+        Assert.False(Host.isUsingPower);
+
+        Do("click 1", "wait 1", "press U", "wait 302");
+        Assert.Equal(1, Printed("Bird consumed"));
+        Assert.False(SlotOf(1).HasOwner);
+        Assert.False(Host.isUsingPower);
+    }
+
+    [Fact]
     public void AGhostOpponentIsHiddenOnThisScreen()
     {
         HostAndJoin();
