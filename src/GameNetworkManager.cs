@@ -94,7 +94,7 @@ public class GameNetworkManager : NetworkManager
             if (players[i] != null)
             {
                 // Equality, not >=, so a score that skips past MAX_SCORE is never seen as a win.
-                if (players[i].score == MAX_SCORE)
+                if (players[i].score == MAX_SCORE && !players[i].isWinner[0])
                 {
                     SetWinner(players[i]);
                     aPlayerWin = true;

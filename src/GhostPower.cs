@@ -31,8 +31,8 @@ public class GhostPower : Power
 
         MyPlayerUI playerUI = identity.GetComponent<PlayerController>().playerUI;
         PlayerController playerController = identity.GetComponent<PlayerController>();
-        // Commands without authority let any client toggle visibility; the change is made in
-        // skinnedMeshRendererState on the server.
+        // Commands without authority: the server changes skinnedMeshRendererState only for the
+        // player who holds this power.
         CmdDisableSkinnedMesh(playerController);
         StartCoroutine(ShowPlayer(playerUI, playerController));
     }
@@ -70,12 +70,14 @@ public class GhostPower : Power
     [Command(requiresAuthority = false)]
     public void CmdDisableSkinnedMesh(PlayerController playerController)
     {
+        if (playerController.connectionToClient != connectionToClient) return;
         playerController.skinnedMeshRendererState[0] = false;
     }
 
     [Command(requiresAuthority = false)]
     public void CmdEnableSkinnedMesh(PlayerController playerController)
     {
+        if (playerController.connectionToClient != connectionToClient) return;
         playerController.skinnedMeshRendererState[0] = true;
     }
 }

@@ -196,7 +196,7 @@ public class PlayerController : NetworkBehaviour
 
     private void SetName(string name)
     {
-        CmdSetDisplayName(name);
+        displayNameText.text = name;
     }
 
     #endregion
@@ -420,8 +420,6 @@ public class PlayerController : NetworkBehaviour
     [Command(requiresAuthority = false)]
     private void CmdUpdateFootstep() 
     {
-        if (!onGround || isClimbing || isCrouching) return;
-
         if (IsMoving[0])
         {
             SrvUpdateFootStep();
@@ -685,7 +683,7 @@ public class PlayerController : NetworkBehaviour
             }
             else onGround = false;
 
-            CmdUpdateFootstep();
+            if (onGround && !isClimbing && !isCrouching) CmdUpdateFootstep();
 
             //-----------Crouch------------//  
             Crouch();
@@ -862,7 +860,7 @@ public class PlayerController : NetworkBehaviour
             //Normalize for pressing a diagonal and being sure we got 45%
             moveDirection.Normalize();
         //Determine the desired speed
-        desiredSpeed = moveDirection.magnitude * maxForwardSpeed * Mathf.Sign(inputMagnitude);
+        desiredSpeed = moveDirection.magnitude * maxForwardSpeed * Math.Sign(inputMagnitude);
         //Set the wanted acceleration
         float acceleration = IsMoveInput ? groundAccel : groundDecel;
         //Move the character
@@ -1009,7 +1007,7 @@ public class PlayerController : NetworkBehaviour
             Debug.Log("----------SCORE ++-------------");
             score++;
             SetScore(score);
-            uiSound.PlayScoreSound();
+            TargetPlayScoreSound();
             CmdPlayRespawnSound();
         }
     }
@@ -1059,6 +1057,12 @@ public class PlayerController : NetworkBehaviour
     public void TargetPlayLoseSound() 
     {
         uiSound.PlayLoseSound();
+    }
+
+    [TargetRpc]
+    public void TargetPlayScoreSound()
+    {
+        uiSound.PlayScoreSound();
     }
 
     // THROW POWER :

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Mirror;
 
@@ -35,6 +36,14 @@ public class PowerSpawner : NetworkBehaviour
     [Command(requiresAuthority = false)]//Client send a CMD to server to perform stuff (the client dont request any authority on it to perform actions on other users, server consider it as a message!)
     private void RandomSpawnPower()
     {
+        if (!NetworkClient.active)
+        {
+            return;
+        }
+        if (!NetworkClient.ready)
+        {
+            return;
+        }
         Vector3 position = new Vector3(Random.Range(-20, 20), transform.position.y + 1.3f, Random.Range(-20, 20));
         int randomValue = Random.Range(0, 100);
         GameObject powerObject = null;
@@ -48,14 +57,6 @@ public class PowerSpawner : NetworkBehaviour
         else if (randomValue >= 25)
         {
             powerObject = Instantiate(birdPowerPrefab, position, Quaternion.identity);
-        }
-        if (!NetworkClient.active)
-        {
-            return;
-        }
-        if (!NetworkClient.ready)
-        {
-            return;
         }
         powersInventory.Add(powerObject);
         NetworkServer.Spawn(powerObject);
@@ -76,7 +77,7 @@ public class PowerSpawner : NetworkBehaviour
             timeToSpawn = Random.Range(1, 3);
         }
 
-        foreach ( GameObject o in powersInventory)
+        foreach ( GameObject o in new List<GameObject>(powersInventory))
         {
             Power power = o.GetComponent<Power>();
             power.UpdateLife();

@@ -19,15 +19,15 @@ public class UISound : MonoBehaviour
     public void PlayValidationSound()
     {
         StartCoroutine(WaitIfSoundIsPlaying());
-
-        uiSound_Source.clip = validationSoundClip;
-        uiSound_Source.Play();
     }
 
     IEnumerator WaitIfSoundIsPlaying()
     {
         while(uiSound_Source.isPlaying)
             yield return null;
+
+        uiSound_Source.clip = validationSoundClip;
+        uiSound_Source.Play();
     }
 
     public void PlayAlertSound()

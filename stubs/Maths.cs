@@ -58,6 +58,9 @@ namespace UnityEngine
 
         public Vector3 normalized => magnitude > 1e-5f ? this / magnitude : zero;
 
+        // Written out: the record's own ToString would print normalized, and its normalized, without end.
+        public override string ToString() => $"({x}, {y}, {z})";
+
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
 
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);

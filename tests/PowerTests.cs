@@ -26,6 +26,14 @@ public class PowerTests : Play
 
         Assert.True(power == null);
         Assert.DoesNotContain(power, Powers);
+
+        // Two powers whose lives end in the same frame both go.
+        WaitFor(() => Powers.Count > 1);
+        GameObject first = Powers[0], second = Powers[1];
+        first.GetComponent<Power>().remaining_life_time = second.GetComponent<Power>().remaining_life_time = 0.01f;
+        Do("wait 1");
+        Assert.DoesNotContain(first, Powers);
+        Assert.DoesNotContain(second, Powers);
     }
 
     [Fact]
