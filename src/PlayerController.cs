@@ -187,13 +187,6 @@ public class PlayerController : NetworkBehaviour
         displayName = newDisplayName;
     }
 
-    [Command(requiresAuthority = false)]
-    private void CmdSetDisplayName(string newDisplayName)
-    {
-        // set by server
-        SetDisplayName(newDisplayName);
-    }
-
     private void SetName(string name)
     {
         displayNameText.text = name;
